@@ -12,10 +12,10 @@ public interface IIdentityUserConsumerService
         where TMessage : IIdentityUser;
 
     /// <summary>
-    /// Returns updated and created users as separate sequences, so callers can tell which entries
+    /// Returns created and updated users as separate sequences, so callers can tell which entries
     /// already existed.
     /// </summary>
-    Task<(IEnumerable<IIdentityUser> Updated, IEnumerable<IIdentityUser> Created)> AddOrUpdateRangeAsync
+    Task<(IEnumerable<IIdentityUser> Created, IEnumerable<IIdentityUser> Updated)> AddOrUpdateRangeAsync
         <TMessage, TData>(TMessage message, CancellationToken cancellationToken)
         where TMessage : dalrimex.Bus.Contracts.IDataMessage<TData>
         where TData : IIdentityUser;

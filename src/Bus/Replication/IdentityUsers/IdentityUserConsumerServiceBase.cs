@@ -1,6 +1,6 @@
 using System.Linq.Expressions;
 using AutoMapper;
-using key4.Bus.Contracts;
+using dalrimex.Bus.Contracts;
 using Microsoft.EntityFrameworkCore;
 using solneVik.SSO.Core.Domain.IdentityUsers;
 using solneVik.SSO.Core.Domain.IdentityUsers.Specifications;
@@ -50,7 +50,7 @@ public class IdentityUserConsumerServiceBase<TIdentityUser>
         return dbEntity;
     }
     
-    public virtual async Task<(IEnumerable<IIdentityUser> inserted, IEnumerable<IIdentityUser> modified)> 
+    public virtual async Task<(IEnumerable<IIdentityUser> Created, IEnumerable<IIdentityUser> Updated)> 
         AddOrUpdateRangeAsync<TMessage, TData>(
             TMessage message,
             CancellationToken cancellationToken)

@@ -11,7 +11,7 @@ public interface ITenantConsumerService
     Task<ITenant> AddOrUpdateAsync<TMessage>(TMessage message, CancellationToken cancellationToken)
         where TMessage : ITenant;
 
-    Task<(IEnumerable<ITenant> Updated, IEnumerable<ITenant> Created)> AddOrUpdateRangeAsync
+    Task<(IEnumerable<ITenant> Created, IEnumerable<ITenant> Updated)> AddOrUpdateRangeAsync
         <TMessage, TData>(TMessage message, CancellationToken cancellationToken)
         where TMessage : dalrimex.Bus.Contracts.IDataMessage<TData>
         where TData : ITenant;

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ardalis.Specification.EntityFrameworkCore;
 using AutoMapper;
-using key4.Bus.Contracts;
+using dalrimex.Bus.Contracts;
 using Microsoft.EntityFrameworkCore;
 using solneVik.SSO.Core.Domain.Tenants;
 using solneVik.SSO.Core.Domain.Tenants.Specifications;
@@ -47,7 +47,7 @@ public class TenantConsumerServiceBase<TTenant> : ITenantConsumerService where T
         return entityToUpdate;
     }
 
-    public virtual async Task<(IEnumerable<ITenant> NewEntities, IEnumerable<ITenant> UpdatedEntities)> AddOrUpdateRangeAsync<TMessage, TData>(TMessage message, CancellationToken cancellationToken)
+    public virtual async Task<(IEnumerable<ITenant> Created, IEnumerable<ITenant> Updated)> AddOrUpdateRangeAsync<TMessage, TData>(TMessage message, CancellationToken cancellationToken)
         where TMessage : IDataMessage<TData>
         where TData : ITenant
     {

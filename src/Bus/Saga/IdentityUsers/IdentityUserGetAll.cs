@@ -1,6 +1,6 @@
 using MassTransit;
 using solneVik.SSO.Core.Domain.IdentityUsers;
-using key4.Bus.Saga;
+using dalrimex.Bus.Saga;
 
 namespace solneVik.SSO.Core.Bus.Saga.IdentityUsers;
 

@@ -1,5 +1,5 @@
-using key4.Bus.Saga;
-using key4.Bus.Saga.Persistence.Base;
+using dalrimex.Bus.Saga;
+using dalrimex.Bus.Saga.Persistence.Base;
 using Microsoft.EntityFrameworkCore;
 using MassTransit;
 using solneVik.SSO.Core.Domain.IdentityUsers;
