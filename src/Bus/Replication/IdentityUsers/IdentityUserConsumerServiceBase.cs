@@ -102,11 +102,11 @@ public class IdentityUserConsumerServiceBase<TIdentityUser>
             .WithSpecification(new IdentityUserByIdSpec(id))
             .FirstOrDefaultAsync(cancellationToken);
 
-        // Removing an id that is not stored still reports success, so a repeated delete message
-        // causes no error.
+        // Removing an id that is not stored returns false, without an error, so a repeated delete
+        // message still completes.
         if (dbEntity is null)
         {
-            return true;
+            return false;
         }
         
         DbContext.Remove(dbEntity);

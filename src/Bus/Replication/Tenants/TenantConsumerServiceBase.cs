@@ -94,9 +94,9 @@ public class TenantConsumerServiceBase<TTenant> : ITenantConsumerService where T
 
         if (entityToDelete is null)
         {
-            // A missing tenant still counts as success, so a repeated delete message for the same
-            // id completes without error.
-            return true;
+            // A missing tenant returns false, without an error, so a repeated delete message for the
+            // same id still completes.
+            return false;
         }
 
         DbContext.Remove(entityToDelete);
