@@ -77,11 +77,11 @@ public sealed class JobTests : IAsyncLifetime
 
         using (var scope = _provider.CreateScope())
         {
-            var (created, updated) = await scope.ServiceProvider.GetRequiredService<ITenantConsumerService>()
+            var result = await scope.ServiceProvider.GetRequiredService<ITenantConsumerService>()
                 .AddOrUpdateRangeAsync<TenantGetAll.Response, TenantGetAll.Data>(
                     new TenantGetAll.Response { Data = [TenantData("b", "Beta 2"), TenantData("c", "Gamma")] }, default);
-            Assert.Equal(["c"], created.Select(x => x.Id));
-            Assert.Equal(["b"], updated.Select(x => x.Id));
+            Assert.Equal(["c"], result.Created.Select(x => x.Id));
+            Assert.Equal(["b"], result.Updated.Select(x => x.Id));
         }
 
         await Publish(new TenantGetAll.IdsResponse { Data = ["b", "c", "d"] });
@@ -98,11 +98,11 @@ public sealed class JobTests : IAsyncLifetime
 
         using (var scope = _provider.CreateScope())
         {
-            var (created, updated) = await scope.ServiceProvider.GetRequiredService<IIdentityUserConsumerService>()
+            var result = await scope.ServiceProvider.GetRequiredService<IIdentityUserConsumerService>()
                 .AddOrUpdateRangeAsync<IdentityUserGetAll.Response, IdentityUserGetAll.Data>(
                     new IdentityUserGetAll.Response { Data = [UserData(two, "two@x"), UserData(three, "three@x")] }, default);
-            Assert.Equal([three], created.Select(x => x.Id));
-            Assert.Equal([two], updated.Select(x => x.Id));
+            Assert.Equal([three], result.Created.Select(x => x.Id));
+            Assert.Equal([two], result.Updated.Select(x => x.Id));
         }
 
         await Publish(new IdentityUserGetAll.IdsResponse { Data = [two, three] });
