@@ -1,3 +1,4 @@
+using solneVik.SSO.Core.Configuration;
 using solneVik.SSO.Core.Domain.IdentityUsers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
@@ -12,7 +13,7 @@ where TIdentityUser : class, IIdentityUser
 {
     private struct Table
     {
-        public const string Schema = "sso";
+        public const string Schema = Constants.Postgres.Schema;
         public const string Name = "IdentityUser";
     }
     

@@ -1,3 +1,4 @@
+using solneVik.SSO.Core.Configuration;
 using solneVik.SSO.Core.Domain.Tenants;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
@@ -12,7 +13,7 @@ public abstract class TenantConfiguration<TTenant> : IEntityTypeConfiguration<TT
 {
     private struct Table
     {
-        public const string Schema = "sso";
+        public const string Schema = Constants.Postgres.Schema;
         public const string Name = "Tenant";
     }
     
