@@ -43,14 +43,14 @@ where TIdentityUser : class, IIdentityUser
         //can configure their entities to be in SSO seamlessly, by tenants.
         builder.HasKey(t => t.Id);
 
-        builder.Property(t => t!.Id)
+        builder.Property(t => t.Id)
             .HasColumnName(Columns.Id)
             .IsRequired();
-        builder.Property(t => t!.TenantId)
+        builder.Property(t => t.TenantId)
             .HasColumnName(Columns.TenantId)
             .IsRequired();
 
-        builder.Property(t => t!.Email)
+        builder.Property(t => t.Email)
             .HasColumnName(Columns.Email);
                 }
 }
